@@ -22,8 +22,8 @@ namespace LicenseManagerForRvt.Example
                     Console.WriteLine(generated ? $"Trial key: {key}" : "No trial key was generated.");
                     break;
                 case "ping":
-                    var (reachable, message, body) = await new LicenseApiService().PingAsync(args[1]);
-                    Console.WriteLine(reachable ? "Server reachable." : "Server not reachable.");
+                    var (pinged, message, body) = await new LicenseApiService().PingAsync(args[1]);
+                    Console.WriteLine($"Ping succeeded: {pinged}");
                     Console.WriteLine(message);
                     Console.WriteLine(BaseInfo.FormatJson(body));
                     break;

@@ -7,7 +7,7 @@ namespace LicenseManagerForRvt.Helpers
 {
     public class BaseInfo
     {
-        public static readonly string ApiBaseUrl = "https://licenses.example/wp-json/lmfwc/v2";
+        public static readonly string ApiBaseUrl = Environment.GetEnvironmentVariable("LICENSE_API_BASE_URL") ?? "https://licenses.example/wp-json/lmfwc/v2";
 
         private static readonly string PublicKey = "YOUR_CONSUMER_KEY";
         private static readonly string SecretKey = "YOUR_CONSUMER_SECRET";
