@@ -15,11 +15,11 @@ namespace LicenseManagerForRvt.Helpers
         private const string Passphrase = "CHANGE_ME_PASSPHRASE";
 
         /// <summary>
-        /// Dummy string encrypt
+        /// Encrypts the string's UTF-8 bytes and returns the JSON envelope.
         /// </summary>
         public static string EncryptString(string inputString)
         {
-            return inputString;
+            return EncryptBytes(Encoding.UTF8.GetBytes(inputString));
         }
 
         /// <summary>
@@ -117,11 +117,11 @@ namespace LicenseManagerForRvt.Helpers
         }
 
         /// <summary>
-        /// Reads the file and returns its content as a string.
+        /// Decrypts a JSON encrypted file and returns its content as a UTF-8 string.
         /// </summary>
         public static string DecryptFileToString(string inputPath)
         {
-            return File.ReadAllText(inputPath);
+            return Encoding.UTF8.GetString(DecryptJson(File.ReadAllText(inputPath)));
         }
 
         private static readonly byte[] FixedSalt = Encoding.UTF8.GetBytes("CHANGE_ME_SALT");

@@ -26,5 +26,16 @@ namespace LicenseManagerForRvt.Tests
             Assert.DoesNotContain("plain file text", json);
             Assert.Equal(plaintext, File.ReadAllBytes(output));
         }
+
+        [Fact]
+        public void StringEncryptedToEnvelopeDecryptsFromFileToSameText()
+        {
+            string envelope = Path.GetTempFileName();
+            string json = EncryptHelper.EncryptString("secret text");
+            File.WriteAllText(envelope, json);
+
+            Assert.DoesNotContain("secret text", json);
+            Assert.Equal("secret text", EncryptHelper.DecryptFileToString(envelope));
+        }
     }
 }
