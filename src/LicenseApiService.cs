@@ -23,13 +23,13 @@ namespace LicenseManagerForRvt.Helpers
 
         public async Task<(bool, string)> GenerateTrialAsync()
         {
-            var Payload = new Payload(1, true, "active", null, null, null);
+            var payload = new Payload(1, true, "active", null, null, null);
             var settings = new JsonSerializerSettings
             {
                 NullValueHandling = NullValueHandling.Ignore,
                 Formatting = Newtonsoft.Json.Formatting.Indented
             };
-            string jsonBody = JsonConvert.SerializeObject(Payload, settings);
+            string jsonBody = JsonConvert.SerializeObject(payload, settings);
             var content = new StringContent(jsonBody, Encoding.UTF8, "application/json");
 
             string url = $"{ApiBaseUrl}/generators/{Generator}/generate";
@@ -38,8 +38,8 @@ namespace LicenseManagerForRvt.Helpers
 
             if (response.IsSuccessStatusCode)
             {
-                var parseEnable = JsonConvert.DeserializeObject<GeneratorResponse>(result);
-                return parseEnable?.success == true ? (true, parseEnable.data?.Count >= 1 ? parseEnable.data[0] : string.Empty) : (false, string.Empty);
+                var generatorResponse = JsonConvert.DeserializeObject<GeneratorResponse>(result);
+                return generatorResponse?.success == true ? (true, generatorResponse.data?.Count >= 1 ? generatorResponse.data[0] : string.Empty) : (false, string.Empty);
             }
             else
             {
