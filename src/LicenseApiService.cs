@@ -67,11 +67,9 @@ namespace LicenseManagerForRvt.Helpers
 
         public async Task<(bool, string, string)> PingAsync(string licenseKey)
         {
-            string plugin_key = licenseKey;
-
             try
             {
-                var payload = new { plugin_key };
+                var payload = new { plugin_key = licenseKey };
                 var jsonContent = new StringContent(
                     JsonConvert.SerializeObject(payload),
                     Encoding.UTF8,
