@@ -175,7 +175,6 @@ namespace LicenseManagerForRvt.Helpers
                             updatedBy = ReadInt(data, "updatedBy")
                         };
 
-                        // 既存のパース処理の後に追加
                         var activationDataToken = data["activationData"];
                         if (activationDataToken != null && activationDataToken.Type == JTokenType.Object)
                         {
