@@ -33,7 +33,7 @@ namespace LicenseManagerForRvt.Helpers
             var content = new StringContent(jsonBody, Encoding.UTF8, "application/json");
 
             string url = $"{ApiBaseUrl}/generators/{Generator}/generate";
-            HttpResponseMessage? response = await _client.PostAsync(url, content);
+            HttpResponseMessage response = await _client.PostAsync(url, content);
             string result = await response.Content.ReadAsStringAsync();
 
             if (response.IsSuccessStatusCode)
@@ -52,7 +52,7 @@ namespace LicenseManagerForRvt.Helpers
             try
             {
                 string url = $"{ApiBaseUrl}/licenses/{Uri.EscapeDataString(licenseKey)}";
-                HttpResponseMessage? response = await _client.GetAsync(url);
+                HttpResponseMessage response = await _client.GetAsync(url);
 
                 if (!response.IsSuccessStatusCode)
                     return (null, $"HTTP {(int)response.StatusCode} {response.ReasonPhrase}");
@@ -76,7 +76,7 @@ namespace LicenseManagerForRvt.Helpers
                     "application/json"
                 );
 
-                HttpResponseMessage? response = await _client.PostAsync($"{ApiBaseUrl}/products/ping", jsonContent);
+                HttpResponseMessage response = await _client.PostAsync($"{ApiBaseUrl}/products/ping", jsonContent);
                 string content = await response.Content.ReadAsStringAsync();
 
                 if (response.IsSuccessStatusCode)
@@ -107,7 +107,7 @@ namespace LicenseManagerForRvt.Helpers
             {
                 var payload = new { license_key = licenseKey, instance };
                 var jsonContent = new StringContent(JsonConvert.SerializeObject(payload), Encoding.UTF8, "application/json");
-                HttpResponseMessage? response = await _client.PostAsync($"{ApiBaseUrl}/licenses/{action}/", jsonContent);
+                HttpResponseMessage response = await _client.PostAsync($"{ApiBaseUrl}/licenses/{action}/", jsonContent);
                 var result = await ParseResponseAsync(response);
                 if (result.Item1 != null) return result;
 
